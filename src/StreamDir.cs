@@ -62,7 +62,7 @@ namespace StreamSuite.StreamDir {
 					// A path that names an existing directory scans every file in it; otherwise
 					// the last segment is taken as the wildcard mask and its parent as the
 					// directory.
-					if ((dir.Attributes & FileAttributes.Directory) != 0) {
+					if (dir.Exists) {
 						srcDir = fullPath;
 						fileMask = "*.*";
 					} else {
