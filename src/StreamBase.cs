@@ -39,14 +39,18 @@ namespace StreamSuite.StreamBase {
 		/// Lists the streams of a file.
 		/// </summary>
 		/// <param name="path">path of the file</param>
-		/// <returns>each stream's name as Windows gives it ("::$DATA" for the default stream, ":NAME:$DATA" for a named one) mapped to its size as a long.</returns>
+		/// <returns>each stream's name as Windows gives it ("::$DATA" for the default stream, ":NAME:$DATA" for a named one) mapped to its size as a long; empty when the file has no streams.</returns>
 		/// <exception cref="ReadException">the streams cannot be read; Message holds the Win32 error code.</exception>
 		public static Hashtable GetStreamInfos(string path) {
 			Hashtable streams = new Hashtable();
 			WIN32_FIND_STREAM_DATA data;
 			IntPtr handle = FindFirstStreamW(path, 0, out data, 0);
 			if (handle == new IntPtr(-1)) {
-				throw new ReadException(Marshal.GetLastWin32Error());
+				int firstError = Marshal.GetLastWin32Error();
+				if (firstError == 38) { // ERROR_HANDLE_EOF: the file has no streams
+					return streams;
+				}
+				throw new ReadException(firstError);
 			}
 			try {
 				do {
