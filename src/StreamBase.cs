@@ -8,6 +8,11 @@ namespace StreamSuite.StreamBase {
 	/// </summary>
 	public class Core {
 		/// <summary>
+		/// Win32 error code that ends a stream search: the file has no more streams.
+		/// </summary>
+		private const int ERROR_HANDLE_EOF = 38;
+
+		/// <summary>
 		/// one stream as FindFirstStreamW and FindNextStreamW return it.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -47,7 +52,7 @@ namespace StreamSuite.StreamBase {
 			IntPtr handle = FindFirstStreamW(path, 0, out data, 0);
 			if (handle == new IntPtr(-1)) {
 				int firstError = Marshal.GetLastWin32Error();
-				if (firstError == 38) { // ERROR_HANDLE_EOF: the file has no streams
+				if (firstError == ERROR_HANDLE_EOF) {
 					return streams;
 				}
 				throw new ReadException(firstError);
@@ -57,7 +62,7 @@ namespace StreamSuite.StreamBase {
 					streams[data.cStreamName] = data.StreamSize;
 				} while (FindNextStreamW(handle, out data));
 				int errorCode = Marshal.GetLastWin32Error();
-				if (errorCode != 38) { // ERROR_HANDLE_EOF: no more streams
+				if (errorCode != ERROR_HANDLE_EOF) {
 					throw new ReadException(errorCode);
 				}
 			} finally {
